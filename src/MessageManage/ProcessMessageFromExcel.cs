@@ -24,7 +24,7 @@ namespace  MessageLib
             {
                 throw new Exception("上传文件不符合接口规范！");
             }
-            String path=FilePath + "\\Upload\\CrmManagement\\MemberManagement\\" + FileName;
+            String path=Path.Combine(FilePath, "Upload", "CrmManagement", "MemberManagement", FileName);
             DataTable dt = new  Excel().Load(path, "");
             if (dt.Rows.Count == 0)
             {

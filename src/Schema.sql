@@ -1,0 +1,23 @@
+-- MessageLib's tables: the columns that its SQL names, with the defaults that it relies on.
+create table MSG_PayHistory (ID bigint identity(1,1) primary key, PayCode varchar(500), PayNum bigint, ActionUserID bigint, PayDate datetime);
+create table MSG_CompanyInfo (PayNum bigint default 0, PowerNum bigint default 0, PowerCode varchar(500), SysPowerNum bigint default 0, UserPowerNum bigint default 0, LastPayDate datetime);
+create table MSG_UserInfo (UserID bigint primary key, PayNum bigint default 0, PowerNum bigint default 0, PowerCode varchar(500), LastPayDate datetime);
+create table MSG_UserPayHistory (UserID bigint, PayNum bigint, ActionUserID bigint);
+create table System_Users (UserID bigint primary key, UserName nvarchar(50), Account varchar(50), DepartmentID bigint, userStatus int);
+create table System_Department (ID bigint identity(1,1) primary key, DepartmentID bigint, DepartmentName nvarchar(100), AncestorName nvarchar(500), IsDelete int, [Status] int, TypeID int);
+create table System_UserRight (UserID bigint, RightID varchar(50));
+create table System_ParamValue (ParamTypeID varchar(50), ParamValueID bigint, ParamValue varchar(50), ParamValueName nvarchar(100));
+create table System_Action (MessageTemplate bigint);
+create table CRM_SendAccountSet (DepartmentID bigint, CorpID varchar(50), Account varchar(50), [Password] varchar(50), CreateUserID bigint, UpdateUserID bigint);
+create table CRM_MessageInfo (ID bigint identity(1,1) primary key, Destination varchar(12), MessageContent varchar(1000), OperatorCode bigint, MessageStatus int, BusinessType int, MessageType int, TemplateID bigint, BatchID bigint, CustomerID varchar(50), GenerateTime datetime default (getdate()), SendTime datetime);
+create table CRM_MessageSend (ID bigint identity(1,1) primary key, MessageID bigint, Destination varchar(12), MessageContent varchar(1000), BusinessID bigint, BusinessType int, LinkName varchar(200), OperateUserID bigint, TemplateCode varchar(1000), TemplateParamJson varchar(1000), MessageType int, MessageStatus int, ResponseValue varchar(200), SendTime datetime default (getdate()), ReadStatus int, PrecinctID bigint, CreateUserID bigint);
+create table CRM_MessageBack (ID bigint identity(1,1) primary key, BackSource varchar(20), BackTime datetime default (getdate()), BackContent nvarchar(1000), MessageType bigint);
+create table CRM_HouseInfo (ID bigint identity(1,1) primary key, HouseName nvarchar(100), ResName nvarchar(100), AncestorID varchar(500));
+create table CRM_Template (ID bigint identity(1,1) primary key, TemplateType bigint, TemplateName nvarchar(200), TemplateCode nvarchar(200), TemplateContent nvarchar(4000), MessageType varchar(50), BusinessType varchar(50), BusinessStepID varchar(50), BusinessUserType varchar(50), ExpireDate datetime, OperatorCode bigint, CreateDate datetime default (getdate()), IsFinacial int default 0);
+create table CRM_TemplateType (ID bigint identity(1,1) primary key, TemplateTypeName nvarchar(100));
+create table CRM_Batch (ID bigint identity(1,1) primary key, BatchName nvarchar(100), ExpireDate datetime);
+create table CRM_GroupSet (GroupName nvarchar(200), DefineType int, QueryCondition nvarchar(4000), OperatorCode varchar(50), CreateTime datetime, IsForClient int);
+create table Wygl_Tenement_IndividualInfo (CustomerID bigint, CustomerSurName nvarchar(50), CustomerFirstName nvarchar(50), MobilePhone varchar(50), Pas varchar(50));
+create table Wygl_Tenement_CustomerInfo (ID bigint identity(1,1) primary key, CustomerName nvarchar(100));
+create table Wygl_Tenement_Sales (CustomerID bigint, HouseID bigint);
+insert into MSG_CompanyInfo default values;
