@@ -41,21 +41,24 @@ namespace COSystemLib
                 string[] Key = Entry.Key.ToString().Split('_');
                 if (Key.Length != 3 || Key[1].Length == 0)
                     continue;
-                string Field = " and " + Key[0] + "." + Key[1].Substring(1), Value = Entry.Value.ToString();
+                string Column = Key[0] + "." + Key[1].Substring(1), Value = Entry.Value.ToString();
                 string Quoted = "'" + Value.Replace("'", "''") + "'";
                 string Typed = Key[1][0] == 's' ? Quoted : Key[1][0] == 'i' ? Value : null;
-                string DateDiff = " and datediff(DD," + Key[0] + "." + Key[1].Substring(1) + "," + Quoted + ")";
+                string DateDiff = "datediff(DD," + Column + "," + Quoted + ")";
+                string Condition = null;
                 switch (Key[2])
                 {
-                    case "l": Where += Field + " like '%" + Value.Replace("'", "''").Trim() + "%'"; break;
-                    case "i": Where += Field + " in (" + Value + ")"; break;
-                    case "e": Where += Typed == null ? "" : Field + " = " + Typed; break;
-                    case "more": Where += Typed == null ? "" : Field + " >= " + Typed; break;
-                    case "less": Where += Typed == null ? "" : Field + " <= " + Typed; break;
-                    case "d": Where += DateDiff + "=0"; break;
-                    case "dless": Where += DateDiff + ">=0"; break;
-                    case "dmore": Where += DateDiff + "<=0"; break;
+                    case "l": Condition = Column + " like '%" + Value.Replace("'", "''").Trim() + "%'"; break;
+                    case "i": Condition = Column + " in (" + Value + ")"; break;
+                    case "e": Condition = Typed == null ? null : Column + " = " + Typed; break;
+                    case "more": Condition = Typed == null ? null : Column + " >= " + Typed; break;
+                    case "less": Condition = Typed == null ? null : Column + " <= " + Typed; break;
+                    case "d": Condition = DateDiff + "=0"; break;
+                    case "dless": Condition = DateDiff + ">=0"; break;
+                    case "dmore": Condition = DateDiff + "<=0"; break;
                 }
+                if (Condition != null)
+                    Where += " and " + Condition;
             }
             return Where;
         }
