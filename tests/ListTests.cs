@@ -21,6 +21,7 @@ public class ListTests : Host
             "(1, 'Notice A', 1, 0), (2, 'Bill', 1, 0), (1, 'Notice B', 1, 0), (1, 'Notice C', 1, 0), (1, 'Notice Financial', 1, 1)");
         Assert.Equal("Notice C|Notice|Admin\nNotice B|Notice|Admin\n(3)",
             Page(new TemplateList("session"), "a_sTemplateName_l￡Notice§a_iTemplateType_e￡1", "TemplateName,TemplateTypeName,UserName"));
+        Assert.Equal("Bill\n(1)", Page(new TemplateList("session"), "a_sTemplateName_i￡Bill", "TemplateName"));
         Assert.Equal("Notice Financial|Notice\nBill|Bill", Text(new TemplateList().Query(" and (a.IsFinacial = 1 or a.TemplateType = 2)"), "TemplateName,TemplateTypeName"));
     }
 
@@ -50,6 +51,7 @@ public class ListTests : Host
     [Theory]
     [InlineData("a_sDestination_l￡ 0002 ", "2")]
     [InlineData("a_iID_i￡1,3", "3,1")]
+    [InlineData("d_sCustomerName_i￡Wang", "3,2")]
     [InlineData("a_sDestination_e￡13800000003", "3")]
     [InlineData("a_iMessageStatus_e￡1", "1")]
     [InlineData("a_sDestination_more￡13800000002", "3,2")]

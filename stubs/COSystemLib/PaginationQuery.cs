@@ -3,7 +3,9 @@
 using System;
 using System.Collections;
 using System.Data;
+using System.Globalization;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace COSystemLib
 {
@@ -39,17 +41,17 @@ namespace COSystemLib
             foreach (DictionaryEntry Entry in KeyValuePair)
             {
                 string[] Key = Entry.Key.ToString().Split('_');
-                if (Key.Length != 3 || Key[1].Length == 0)
+                if (Key.Length != 3 || Key[1].Length == 0 || !Regex.IsMatch(Key[0] + Key[1], @"\A\w+\z"))
                     continue;
                 string Column = Key[0] + "." + Key[1].Substring(1), Value = Entry.Value.ToString();
                 string Quoted = "'" + Value.Replace("'", "''") + "'";
-                string Typed = Key[1][0] == 's' ? Quoted : Key[1][0] == 'i' ? Value : null;
+                string Typed = Key[1][0] == 's' ? Quoted : Key[1][0] == 'i' ? QuoteNonNumbers(Value) : null;
                 string DateDiff = "datediff(DD," + Column + "," + Quoted + ")";
                 string Condition = null;
                 switch (Key[2])
                 {
                     case "l": Condition = Column + " like '%" + Value.Replace("'", "''").Trim() + "%'"; break;
-                    case "i": Condition = Column + " in (" + Value + ")"; break;
+                    case "i": Condition = Column + " in (" + QuoteNonNumbers(Value) + ")"; break;
                     case "e": Condition = Typed == null ? null : Column + " = " + Typed; break;
                     case "more": Condition = Typed == null ? null : Column + " >= " + Typed; break;
                     case "less": Condition = Typed == null ? null : Column + " <= " + Typed; break;
@@ -61,6 +63,14 @@ namespace COSystemLib
                     Where += " and " + Condition;
             }
             return Where;
+        }
+
+        /// <summary>The values of a ','-separated list: numbers as they are, the others as quoted text.</summary>
+        private static string QuoteNonNumbers(string Value)
+        {
+            decimal Number;
+            return string.Join(",", Value.Split(',').Select(Item =>
+                decimal.TryParse(Item, NumberStyles.Float, CultureInfo.InvariantCulture, out Number) ? Item : "'" + Item.Replace("'", "''") + "'"));
         }
 
         /// <summary>One page of the list's rows (PageIndex from 1), and in RowCount the count of all rows.</summary>

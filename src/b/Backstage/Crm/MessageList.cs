@@ -97,7 +97,7 @@ namespace MessageLib.MessageTemplate
                     string strQuoted = strValue.Replace("'", "''");
 
                     string[] TempStr = strTable.Split('_');
-                    if (TempStr.Length == 3)
+                    if (TempStr.Length == 3 && System.Text.RegularExpressions.Regex.IsMatch(TempStr[0] + TempStr[1], @"\A\w+\z"))//表名、字段名只取字母数字
                     {
                         string TableName = TempStr[0];
                         string FieldName = (TempStr[1].Length > 0) ? TempStr[1].Substring(1) : "";
@@ -108,7 +108,7 @@ namespace MessageLib.MessageTemplate
                         }
                         else if (FormType.Equals("i"))//in
                         {
-                            FilterCondition += " and " + TableName + "." + FieldName + " in (" + strValue + ")";
+                            FilterCondition += " and " + TableName + "." + FieldName + " in (" + QuoteNonNumbers(strValue) + ")";
                         }
                         else if (FormType.Equals("e"))//=
                         {
@@ -118,7 +118,7 @@ namespace MessageLib.MessageTemplate
                             }
                             else if (TempStr[1].StartsWith("i"))
                             {
-                                FilterCondition += " and " + TableName + "." + FieldName + " = " + strValue + "";
+                                FilterCondition += " and " + TableName + "." + FieldName + " = " + QuoteNonNumbers(strValue) + "";
                             }
                         }
                         else if (FormType.Equals("more"))//>=
@@ -129,7 +129,7 @@ namespace MessageLib.MessageTemplate
                             }
                             else if (TempStr[1].StartsWith("i"))
                             {
-                                FilterCondition += " and " + TableName + "." + FieldName + " >= " + strValue + "";
+                                FilterCondition += " and " + TableName + "." + FieldName + " >= " + QuoteNonNumbers(strValue) + "";
                             }
                         }
                         else if (FormType.Equals("less"))//<=
@@ -140,7 +140,7 @@ namespace MessageLib.MessageTemplate
                             }
                             else if (TempStr[1].StartsWith("i"))
                             {
-                                FilterCondition += " and " + TableName + "." + FieldName + " <= " + strValue + "";
+                                FilterCondition += " and " + TableName + "." + FieldName + " <= " + QuoteNonNumbers(strValue) + "";
                             }
                         }
                         else if (FormType.Equals("d"))//DateTime==
@@ -160,6 +160,20 @@ namespace MessageLib.MessageTemplate
             }
             return FilterCondition;
 
+        }
+
+        private static string QuoteNonNumbers(string Value)//以逗号分隔的各值：数值照写，其余作为字符串加引号
+        {
+            string[] Items = Value.Split(',');
+            decimal Number;
+            for (int I = 0; I < Items.Length; I++)
+            {
+                if (!decimal.TryParse(Items[I], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out Number))
+                {
+                    Items[I] = "'" + Items[I].Replace("'", "''") + "'";
+                }
+            }
+            return string.Join(",", Items);
         }
     }
 }
