@@ -46,7 +46,6 @@ namespace  MessageLib
         {
             foreach (DataRow dr in dt.Rows)
             {
-                String Name = dr[0].ToString();          //类型
                 String Message = dr[1].ToString();          //短信内容
                 ArrayList array = GetItemList(Message);
                 if (array.Count == 0)
@@ -76,7 +75,6 @@ namespace  MessageLib
         {
             ArrayList array = new ArrayList();
             int Index = -1;
-            int Index2 = -1;
             for (int i = 0; i < Message.Length; i++)
             {
                 char c = Message[i];
@@ -86,12 +84,10 @@ namespace  MessageLib
                 }
                 else if (c == ']')
                 {
-                    Index2 = i;
                     if (Index > -1)
                     {
-                        array.Add(Message.Substring(Index + 1, Index2 - Index - 1));
+                        array.Add(Message.Substring(Index + 1, i - Index - 1));
                         Index = -1;
-                        Index2 = -1;
                     }
                 }
             }
