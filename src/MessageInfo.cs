@@ -52,7 +52,7 @@ namespace MessageLib
             
             Param.addParameter("@BusinessID", SqlDbType.BigInt, 0, BusinessID);
             Param.addParameter("@BusinessType", SqlDbType.Int, 0, BusinessType);
-            Param.addParameter("@UserID", SqlDbType.BigInt, 0, PublicFuction.CNullToInt64(UserID));
+            Param.addParameter("@UserID", SqlDbType.BigInt, 0, UserID);
 
             ReturnCode rtn = DataSource.Execute(Sql, Param);
             if (rtn.Code <= 0)
@@ -110,7 +110,7 @@ namespace MessageLib
             Param.addParameter("@TemplateCode", SqlDbType.VarChar, 1000, TemplateCode);
             Param.addParameter("@TemplateParamJson", SqlDbType.VarChar, 1000, TemplateParamJson);
             Param.addParameter("@MessageType", SqlDbType.Int, 0, MessageType);
-            Param.addParameter("@UserID", SqlDbType.BigInt, 0, PublicFuction.CNullToInt64(UserID));
+            Param.addParameter("@UserID", SqlDbType.BigInt, 0, UserID);
             
             ReturnCode rtn = DataSource.Execute(Sql, Param);
             if (rtn.Code <= 0)
