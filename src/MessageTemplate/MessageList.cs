@@ -118,7 +118,7 @@ namespace MessageLib.MessageTemplate
                             }
                             else if (TempStr[1].StartsWith("i"))
                             {
-                                FilterCondition += " and " + TableName + "." + FieldName + " = " + QuoteNonNumbers(strValue) + "";
+                                FilterCondition += " and " + TableName + "." + FieldName + " = " + QuoteNonNumbers(strValue);
                             }
                         }
                         else if (FormType.Equals("more"))//>=
@@ -129,7 +129,7 @@ namespace MessageLib.MessageTemplate
                             }
                             else if (TempStr[1].StartsWith("i"))
                             {
-                                FilterCondition += " and " + TableName + "." + FieldName + " >= " + QuoteNonNumbers(strValue) + "";
+                                FilterCondition += " and " + TableName + "." + FieldName + " >= " + QuoteNonNumbers(strValue);
                             }
                         }
                         else if (FormType.Equals("less"))//<=
@@ -140,7 +140,7 @@ namespace MessageLib.MessageTemplate
                             }
                             else if (TempStr[1].StartsWith("i"))
                             {
-                                FilterCondition += " and " + TableName + "." + FieldName + " <= " + QuoteNonNumbers(strValue) + "";
+                                FilterCondition += " and " + TableName + "." + FieldName + " <= " + QuoteNonNumbers(strValue);
                             }
                         }
                         else if (FormType.Equals("d"))//DateTime==
